@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace TextGame.Tests
@@ -33,33 +32,27 @@ namespace TextGame.Tests
             using (Process game = Process.Start(start))
             {
                 StringBuilder output = new StringBuilder();
-                Task reader = Task.Run(() =>
+                game.OutputDataReceived += (sender, line) =>
                 {
-                    char[] buffer = new char[4096];
-                    int count;
-                    while ((count = game.StandardOutput.Read(buffer, 0, buffer.Length)) > 0)
+                    lock (output)
                     {
-                        lock (output)
-                        {
-                            output.Append(buffer, 0, count);
-                        }
+                        output.AppendLine(line.Data);
                     }
-                });
+                };
+                game.BeginOutputReadLine();
 
                 try
                 {
                     WaitFor(output, "╝");
                     Thread.Sleep(500);
                     game.StandardInput.Write(typed);
-                    game.StandardInput.Flush();
                     WaitFor(output, shown);
 
                     Assert.False(game.WaitForExit(1000), "the game ended before Enter");
                     game.StandardInput.Write("\r");
-                    game.StandardInput.Flush();
                     Assert.True(game.WaitForExit((int)s_wait.TotalMilliseconds), "the game did not end on Enter");
                     Assert.Equal(0, game.ExitCode);
-                    reader.Wait(s_wait);
+                    game.WaitForExit();
                     return output.ToString();
                 }
                 finally
