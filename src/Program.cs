@@ -174,8 +174,6 @@ namespace TextGame
 
                 if (checkBorderResult == MoveResult.GoodMove)
                 {
-                    Point lastManCoords = newPoint;
-
                     // This is the square behind the one the man steps into. For example, with the
                     // man at (1,3) pressing RightArrow, newPoint is (2,3) and newBoxPoint is
                     // (3,3).
@@ -204,9 +202,7 @@ namespace TextGame
                             }
                             else
                             {
-                                // lastManCoords equals newPoint here, so this index is the same as
-                                // boxIndex.
-                                m_BoxCoords[GetBoxIndex(lastManCoords)] = newBoxPoint;
+                                m_BoxCoords[GetBoxIndex(newPoint)] = newBoxPoint;
                             }
                         }
                     }
@@ -228,7 +224,7 @@ namespace TextGame
                         pointInEnd = true;
                     }
 
-                    if (m_targetPoints.Contains(lastManCoords))
+                    if (m_targetPoints.Contains(newPoint))
                     {
                         pointInStart = true;
                     }
