@@ -339,11 +339,10 @@ namespace TextGame
             {
                 // ReadKey echoes the pressed key onto the screen. The next redraw clears it away.
                 key = Console.ReadKey();
-                ConsoleKey pressedKey = key.Key;
 
                 
 
-                MoveResult moveResult = levels[thisLevelInfo].Move(pressedKey);
+                MoveResult moveResult = levels[thisLevelInfo].Move(key.Key);
 
 
                 // A BadMove leaves the screen as it is, apart from the echoed key.
