@@ -330,9 +330,9 @@ namespace TextGame
         {
             ConsoleKeyInfo key = new ConsoleKeyInfo();
 
-            int thisLevelInfo = 0;
+            int thisLevelIndex = 0;
 
-            levels[thisLevelInfo].RedrawLevel();
+            levels[thisLevelIndex].RedrawLevel();
 
             // основной цикл
             while (key.Key != ConsoleKey.Escape)
@@ -342,13 +342,13 @@ namespace TextGame
 
                 
 
-                MoveResult moveResult = levels[thisLevelInfo].Move(key.Key);
+                MoveResult moveResult = levels[thisLevelIndex].Move(key.Key);
 
 
                 // A BadMove leaves the screen as it is, apart from the echoed key.
                 if (moveResult != MoveResult.BadMove)
                 {
-                    levels[thisLevelInfo].RedrawLevel();                  
+                    levels[thisLevelIndex].RedrawLevel();                  
 
                     // WIN
                     if (moveResult == MoveResult.WinMove)
